@@ -1,0 +1,14 @@
+using Microsoft.Data.Schema.ScriptDom;
+
+namespace SQLScriptDBTool.Helpers
+{
+    public class Errors
+    {
+        public static void ProcessErrors(string file, ParseError parseError)
+        {
+            System.Console.WriteLine(parseError.Message + "line: " + parseError.Line + " - " + file);
+
+            var log4netIsActive = SQLScriptDBTool.Helpers.Configuration.Configuration.Pproperties.Log4NetIsActive;
+        }
+    }
+}

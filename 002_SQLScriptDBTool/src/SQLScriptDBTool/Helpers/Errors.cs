@@ -1,4 +1,4 @@
-using Microsoft.Data.Schema.ScriptDom;
+using Microsoft.SqlServer.TransactSql.ScriptDom;
 
 namespace SQLScriptDBTool.Helpers
 {

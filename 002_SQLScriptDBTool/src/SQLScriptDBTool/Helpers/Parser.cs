@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
-using Microsoft.Data.Schema.ScriptDom.Sql;
+using Microsoft.SqlServer.TransactSql.ScriptDom;
 
 namespace SQLScriptDBTool.Helpers
 {
@@ -9,7 +9,7 @@ namespace SQLScriptDBTool.Helpers
     {
         public static bool ParseSqlFile(string file)
         {
-            IList<Microsoft.Data.Schema.ScriptDom.ParseError> parserErrors = new List<Microsoft.Data.Schema.ScriptDom.ParseError>();
+            IList<Microsoft.SqlServer.TransactSql.ScriptDom.ParseError> parserErrors = new List<Microsoft.SqlServer.TransactSql.ScriptDom.ParseError>();
             var isError = false;
             using (TextReader textReader = System.IO.File.OpenText(file))
             {

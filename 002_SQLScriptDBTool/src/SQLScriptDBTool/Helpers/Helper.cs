@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace SQLScriptDBTool.Helpers
 {
@@ -33,12 +34,12 @@ namespace SQLScriptDBTool.Helpers
             {
                 try
                 {
-                    foreach (string f in Directory.GetFiles(dir))
+                    foreach (string f in Directory.GetFiles(dir).OrderBy(name => name, StringComparer.Ordinal))
                     {
                         Files.Add(f);
                     }
 
-                    foreach (string d in Directory.GetDirectories(dir))
+                    foreach (string d in Directory.GetDirectories(dir).OrderBy(name => name, StringComparer.Ordinal))
                     {
                         DirSearch(d);
                     }

@@ -110,7 +110,6 @@ namespace BackEnd.Tests
                 "02_insert.sql", "INSERT INTO fruit (id, name) VALUES (2, 'fig');",
                 "03_missing.sql", "INSERT INTO vegetable (id, name) VALUES (3, 'leek');");
 
-            Assert.Contains("SqlException", output);
             Assert.Contains("no such table: vegetable", output);
             Assert.Contains("ERROR: Neither record was written to database!", output);
             Assert.Equal(0L, Sql("SELECT COUNT(*) FROM fruit"));

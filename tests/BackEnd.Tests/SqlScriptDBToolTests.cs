@@ -77,13 +77,13 @@ namespace BackEnd.Tests
             var output = RunTool(
                 "01_create.sql", "CREATE TABLE fruit (id INT, name NVARCHAR(20));",
                 "02_insert.sql", "INSERT INTO fruit (id, name) VALUES (1, 'pear');",
-                "03_more.sql", "INSERT INTO fruit (id, name) VALUES (2, 'fig');",
+                "03_more.sql", "INSERT INTO fruit (id, name) VALUES (2, 'fig');\nGO\nINSERT INTO fruit (id, name) VALUES (5, 'lime');",
                 "10_x.sql", "INSERT INTO fruit (id, name) VALUES (3, 'kiwi');",
                 "more/01_last.sql", "INSERT INTO fruit (id, name) VALUES (4, 'plum');");
 
             Assert.Contains("Processing...100% complete", output);
             Assert.Contains("SUCCESS: All the records are written to database.", output);
-            Assert.Equal("pear,fig,kiwi,plum", Sql("SELECT group_concat(name, ',') FROM (SELECT name FROM fruit ORDER BY rowid)"));
+            Assert.Equal("pear,fig,lime,kiwi,plum", Sql("SELECT group_concat(name, ',') FROM (SELECT name FROM fruit ORDER BY rowid)"));
         }
 
         [Fact]
@@ -97,7 +97,17 @@ namespace BackEnd.Tests
 
             Assert.Contains("Incorrect syntax near ';'.line: 2 - " + Path.Combine(folder, "scripts", "02_broken.sql"), output);
             Assert.DoesNotContain("Processing...", output);
+            Assert.Contains("ERROR: Neither record was written to database!", output);
             Assert.Equal(0L, Sql("SELECT COUNT(*) FROM fruit"));
+        }
+
+        [Fact]
+        public void MissingScriptFolderIsAnError()
+        {
+            var output = RunTool();
+
+            Assert.Contains("Could not find a part of the path", output);
+            Assert.Contains("ERROR: Neither record was written to database!", output);
         }
 
         [Fact]

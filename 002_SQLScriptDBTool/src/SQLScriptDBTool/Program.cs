@@ -37,12 +37,23 @@ namespace SQLScriptDBTool
                             var file = new System.IO.FileInfo(files[i]);
                             string script = file.OpenText().ReadToEnd();
 
-                            command.CommandText = script;
-                            command.ExecuteNonQuery();
+                            var parser = new Microsoft.SqlServer.TransactSql.ScriptDom.TSql100Parser(true);
+                            var batches = ((Microsoft.SqlServer.TransactSql.ScriptDom.TSqlScript)parser.Parse(new StringReader(script), out _)).Batches;
+                            foreach (var batch in batches)
+                            {
+                                command.CommandText = script.Substring(batch.StartOffset, batch.FragmentLength);
+                                command.ExecuteNonQuery();
+                            }
 
                             Thread.Sleep(500);
                             SQLScriptDBTool.Helpers.Helper.ShowPercentProgress("Processing...", i, files.Count);
                         }
+                    }
+                    else
+                    {
+                        transaction.Rollback();
+                        Console.WriteLine("\nERROR: Neither record was written to database!\n");
+                        return;
                     }
 
                     transaction.Commit();

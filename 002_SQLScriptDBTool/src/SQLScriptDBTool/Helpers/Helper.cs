@@ -47,6 +47,7 @@ namespace SQLScriptDBTool.Helpers
                 catch (System.Exception exc)
                 {
                     Console.WriteLine(exc.Message);
+                    throw;
                 }
             }
         }

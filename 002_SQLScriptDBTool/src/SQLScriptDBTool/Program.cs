@@ -25,7 +25,7 @@ namespace SQLScriptDBTool
                 try
                 {
 
-                    var files = SQLScriptDBTool.Helpers.Helper.SqlFiles.GetFiles(SQLScriptDBTool.Helpers.Configuration.Configuration.Pproperties.SQLDir);
+                    var files = SQLScriptDBTool.Helpers.Helper.SqlFiles.GetFiles(SQLScriptDBTool.Helpers.Configuration.Configuration.Properties.SQLDir);
 
                     var isError = files.Any(Helpers.Parser.ParseSqlFile);
 

@@ -8,7 +8,7 @@ namespace SQLScriptDBTool.Helpers
         {
             System.Console.WriteLine(parseError.Message + "line: " + parseError.Line + " - " + file);
 
-            var log4netIsActive = SQLScriptDBTool.Helpers.Configuration.Configuration.Pproperties.Log4NetIsActive;
+            var log4netIsActive = SQLScriptDBTool.Helpers.Configuration.Configuration.Properties.Log4NetIsActive;
         }
     }
 }

@@ -36,7 +36,7 @@ namespace SQLScriptDBTool.Helpers.Configuration
     {
         private static ConfigProperties properties;
 
-        public static ConfigProperties Pproperties { get { return properties; } }
+        public static ConfigProperties Properties { get { return properties; } }
 
         static Configuration()
         {

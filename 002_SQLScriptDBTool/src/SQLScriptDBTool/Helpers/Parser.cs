@@ -9,7 +9,7 @@ namespace SQLScriptDBTool.Helpers
     {
         public static bool ParseSqlFile(string file)
         {
-            IList<Microsoft.SqlServer.TransactSql.ScriptDom.ParseError> parserErrors = new List<Microsoft.SqlServer.TransactSql.ScriptDom.ParseError>();
+            IList<ParseError> parserErrors = new List<ParseError>();
             var isError = false;
             using (TextReader textReader = System.IO.File.OpenText(file))
             {

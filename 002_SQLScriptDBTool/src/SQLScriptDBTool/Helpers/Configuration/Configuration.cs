@@ -53,7 +53,6 @@ namespace SQLScriptDBTool.Helpers.Configuration
                     var customConfigKey = configKey as ConfigAttribute;
                     if (customConfigKey != null)
                     {
-                        var name = propertyInfo.Name;
                         keyName = customConfigKey.Key;
                     }
 
